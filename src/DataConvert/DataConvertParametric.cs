@@ -139,9 +139,9 @@ namespace DataConvert
                         }
                         byte[] b2 = new byte[2];
                         Array.Copy(frame, index, b2, 0, 2);
-                        // The bytes are reversed for Little before BitConverter reads them in
-                        // machine order.
-                        if(vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little)
+                        // The bytes are reversed when the value's endian differs from the machine
+                        // order that BitConverter reads.
+                        if((vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little) != BitConverter.IsLittleEndian)
                         {
                             Array.Reverse(b2);
                         }
@@ -161,7 +161,7 @@ namespace DataConvert
                         }
                         byte[] b3 = new byte[2];
                         Array.Copy(frame, index, b3, 0, 2);
-                        if (vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little)
+                        if ((vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little) != BitConverter.IsLittleEndian)
                         {
                             Array.Reverse(b3);
                         }
@@ -180,7 +180,7 @@ namespace DataConvert
                         }
                         byte[] b4 = new byte[4];
                         Array.Copy(frame, index, b4, 0, 4);
-                        if (vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little)
+                        if ((vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little) != BitConverter.IsLittleEndian)
                         {
                             Array.Reverse(b4);
                         }
@@ -201,7 +201,7 @@ namespace DataConvert
                         }
                         byte[] b8 = new byte[8];
                         Array.Copy(frame, index, b8, 0, 8);
-                        if (vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little)
+                        if ((vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little) != BitConverter.IsLittleEndian)
                         {
                             Array.Reverse(b8);
                         }
@@ -221,7 +221,7 @@ namespace DataConvert
                         }
                         byte[] b5 = new byte[4];
                         Array.Copy(frame, index, b5, 0, 4);
-                        if (vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little)
+                        if ((vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little) != BitConverter.IsLittleEndian)
                         {
                             Array.Reverse(b5);
                         }
@@ -240,7 +240,7 @@ namespace DataConvert
                         }
                         byte[] b6 = new byte[4];
                         Array.Copy(frame, index, b6, 0, 4);
-                        if (vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little)
+                        if ((vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little) != BitConverter.IsLittleEndian)
                         {
                             Array.Reverse(b6);
                         }
@@ -343,11 +343,21 @@ namespace DataConvert
                 return;
             }
 
-            LogConverterForModbus.ModbusFrameProperty.FRAME fp = m_param.Frame[m_frame_number++ - 1];
+            // The caller has already moved m_frame_number on, so the layout is taken from f_n.
+            LogConverterForModbus.ModbusFrameProperty.FRAME fp = m_param.Frame[f_n - 1];
             bool view_n = fp.NodeView;
             bool view_f = fp.FunctionView;
+            if (view_n)
+            {
+                WriteColumn(" ");
+            }
+            if (view_f)
+            {
+                WriteColumn(" ");
+            }
             foreach (LogConverterForModbus.ModbusFrameProperty.VALUE vp in fp.Value)
             {
+                WriteColumn(" ");
             }
         }
 
