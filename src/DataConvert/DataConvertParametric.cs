@@ -41,6 +41,8 @@ namespace DataConvert
 
         bool m_omit_newline = false;
 
+        Decoder m_any_decoder = Encoding.Default.GetDecoder();
+
         /// <summary>
         /// constructor
         /// </summary>
@@ -83,8 +85,9 @@ namespace DataConvert
             {
                 return;
             }
-            // A frame number beyond the configured layouts is ignored and writes no columns.
-            if (m_param.Frame.Length < m_frame_number)
+            // A frame number outside the configured layouts, 0 or beyond the last, is ignored and
+            // writes no columns.
+            if (m_frame_number < 1 || m_param.Frame.Length < m_frame_number)
             {
                 return;
             }
@@ -338,7 +341,7 @@ namespace DataConvert
         /// <param name="f_n"></param>
         private void OutputNullFrame(int f_n)
         {
-            if (m_param.Frame.Length < f_n)
+            if (f_n < 1 || m_param.Frame.Length < f_n)
             {
                 return;
             }
@@ -418,7 +421,12 @@ namespace DataConvert
             if (m_in_any)
             {
                 // In pass-through mode bytes go to the output unchanged, with no column handling.
-                m_fs_out.Write((char)c);
+                // They are decoded in the output's encoding, so writing re-encodes the same bytes.
+                // A character split over several bytes comes out with its last byte.
+                byte[] bytes = new byte[] { (byte)c };
+                char[] chars = new char[m_any_decoder.GetCharCount(bytes, 0, 1)];
+                m_any_decoder.GetChars(bytes, 0, 1, chars, 0);
+                m_fs_out.Write(chars);
                 return;
             }
             if (m_in_frame)

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Text;
 using LogConverterForModbus;
 using Xunit;
 
@@ -28,7 +29,7 @@ namespace LogConverterForModbus.Tests
             string csv_path = Path.GetTempFileName();
             File.WriteAllBytes(log_path, log);
             new DataConvert.DataConvertParametric(new ModbusFrameProperty { Frame = frames }).Convert(log_path, csv_path);
-            return File.ReadAllText(csv_path);
+            return File.ReadAllText(csv_path, Encoding.Default);
         }
 
         /// <summary>
@@ -107,18 +108,22 @@ namespace LogConverterForModbus.Tests
         [Fact]
         public void PassThroughTextAndEndMarkerKeepRow()
         {
-            byte[] log = Response(1, 4, 0, 1).Concat(new byte[] { 0x2a, (byte)'F', (byte)'x', (byte)'\n', 0x2a, (byte)'E' }).Concat(Response(1, 4, 0, 2)).ToArray();
+            // multibyte text in the output's encoding passes through unchanged
+            byte[] text = new byte[] { 0x2a, (byte)'F' }.Concat(Encoding.Default.GetBytes("x温度\n")).Concat(new byte[] { 0x2a, (byte)'E' }).ToArray();
+            byte[] log = Response(1, 4, 0, 1).Concat(text).Concat(Response(1, 4, 0, 2)).ToArray();
             string csv = Convert(log, Frame(ModbusFrameProperty.FUNCTION.Input, false, Value(ModbusFrameProperty.TYPE.Int16)));
-            Assert.Equal("1x\n" + Rows("2"), csv);
+            Assert.Equal("1x温度\n" + Rows("2"), csv);
         }
 
         [Fact]
         public void FrameMissingFromLogLeavesBlankColumns()
         {
             var frames = Enumerable.Range(0, 3).Select(i => Frame(ModbusFrameProperty.FUNCTION.Input, true, Value(ModbusFrameProperty.TYPE.Int16))).ToArray();
-            byte[] log = new[] { Response(1, 4, 0, 1), Response(3, 4, 0, 3), Response(1, 4, 0, 1), Response(2, 4, 0, 2), Response(3, 4, 0, 3) }.SelectMany(r => r).ToArray();
+            // the last row skips the last frame for one beyond the settings, which writes nothing
+            byte[] log = new[] { Response(1, 4, 0, 1), Response(3, 4, 0, 3), Response(1, 4, 0, 1), Response(2, 4, 0, 2), Response(3, 4, 0, 3),
+                Response(1, 4, 0, 1), Response(2, 4, 0, 2), Response(4, 4, 0, 4) }.SelectMany(r => r).ToArray();
             Assert.Equal(Rows("Node,Function,,Node,Function,,Node,Function,",
-                "1,Input,1, , , ,1,Input,3", "1,Input,1,1,Input,2,1,Input,3"), Convert(log, frames));
+                "1,Input,1, , , ,1,Input,3", "1,Input,1,1,Input,2,1,Input,3", "1,Input,1,1,Input,2, , , "), Convert(log, frames));
         }
     }
 }
