@@ -140,15 +140,15 @@ namespace DataConvert
                         {
                             break;
                         }
-                        byte[] b2 = new byte[2];
-                        Array.Copy(frame, index, b2, 0, 2);
+                        byte[] int16_bytes = new byte[2];
+                        Array.Copy(frame, index, int16_bytes, 0, 2);
                         // The bytes are reversed when the value's endian differs from the machine
                         // order that BitConverter reads.
                         if((vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little) != BitConverter.IsLittleEndian)
                         {
-                            Array.Reverse(b2);
+                            Array.Reverse(int16_bytes);
                         }
-                        WriteColumn("" + BitConverter.ToInt16(b2, 0));
+                        WriteColumn("" + BitConverter.ToInt16(int16_bytes, 0));
                         index += 2;
                         remain -= 2;
                         break;
@@ -162,13 +162,13 @@ namespace DataConvert
                         {
                             break;
                         }
-                        byte[] b3 = new byte[2];
-                        Array.Copy(frame, index, b3, 0, 2);
+                        byte[] uint16_bytes = new byte[2];
+                        Array.Copy(frame, index, uint16_bytes, 0, 2);
                         if ((vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little) != BitConverter.IsLittleEndian)
                         {
-                            Array.Reverse(b3);
+                            Array.Reverse(uint16_bytes);
                         }
-                        WriteColumn("" + BitConverter.ToUInt16(b3, 0));
+                        WriteColumn("" + BitConverter.ToUInt16(uint16_bytes, 0));
                         index += 2;
                         remain -= 2;
                         break;
@@ -181,15 +181,15 @@ namespace DataConvert
                         {
                             break;
                         }
-                        byte[] b4 = new byte[4];
-                        Array.Copy(frame, index, b4, 0, 4);
+                        byte[] float_bytes = new byte[4];
+                        Array.Copy(frame, index, float_bytes, 0, 4);
                         if ((vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little) != BitConverter.IsLittleEndian)
                         {
-                            Array.Reverse(b4);
+                            Array.Reverse(float_bytes);
                         }
                         // The en-US culture keeps '.' as the decimal separator, so a comma never
                         // splits one value into two columns.
-                        WriteColumn("" + BitConverter.ToSingle(b4, 0).ToString(CultureInfo.CreateSpecificCulture("en-US")));
+                        WriteColumn("" + BitConverter.ToSingle(float_bytes, 0).ToString(CultureInfo.CreateSpecificCulture("en-US")));
                         index += 4;
                         remain -= 4;
                         break;
@@ -202,14 +202,14 @@ namespace DataConvert
                         {
                             break;
                         }
-                        byte[] b8 = new byte[8];
-                        Array.Copy(frame, index, b8, 0, 8);
+                        byte[] double_bytes = new byte[8];
+                        Array.Copy(frame, index, double_bytes, 0, 8);
                         if ((vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little) != BitConverter.IsLittleEndian)
                         {
-                            Array.Reverse(b8);
+                            Array.Reverse(double_bytes);
                         }
                         // The en-US culture is used for the same reason as Float.
-                        WriteColumn("" + BitConverter.ToDouble(b8, 0).ToString(CultureInfo.CreateSpecificCulture("en-US")));
+                        WriteColumn("" + BitConverter.ToDouble(double_bytes, 0).ToString(CultureInfo.CreateSpecificCulture("en-US")));
                         index += 8;
                         remain -= 8;
                         break;
@@ -222,13 +222,13 @@ namespace DataConvert
                         {
                             break;
                         }
-                        byte[] b5 = new byte[4];
-                        Array.Copy(frame, index, b5, 0, 4);
+                        byte[] int32_bytes = new byte[4];
+                        Array.Copy(frame, index, int32_bytes, 0, 4);
                         if ((vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little) != BitConverter.IsLittleEndian)
                         {
-                            Array.Reverse(b5);
+                            Array.Reverse(int32_bytes);
                         }
-                        WriteColumn("" + BitConverter.ToInt32(b5, 0));
+                        WriteColumn("" + BitConverter.ToInt32(int32_bytes, 0));
                         index += 4;
                         remain -= 4;
                         break;
@@ -241,13 +241,13 @@ namespace DataConvert
                         {
                             break;
                         }
-                        byte[] b6 = new byte[4];
-                        Array.Copy(frame, index, b6, 0, 4);
+                        byte[] uint32_bytes = new byte[4];
+                        Array.Copy(frame, index, uint32_bytes, 0, 4);
                         if ((vp.Endian == LogConverterForModbus.ModbusFrameProperty.ENDIAN.Little) != BitConverter.IsLittleEndian)
                         {
-                            Array.Reverse(b6);
+                            Array.Reverse(uint32_bytes);
                         }
-                        WriteColumn("" + BitConverter.ToUInt32(b6, 0));
+                        WriteColumn("" + BitConverter.ToUInt32(uint32_bytes, 0));
                         index += 4;
                         remain -= 4;
                         break;
