@@ -189,7 +189,7 @@ namespace DataConvert
                         }
                         // The en-US culture keeps '.' as the decimal separator, so a comma never
                         // splits one value into two columns.
-                        WriteColumn("" + BitConverter.ToSingle(float_bytes, 0).ToString(CultureInfo.CreateSpecificCulture("en-US")));
+                        WriteColumn(BitConverter.ToSingle(float_bytes, 0).ToString(CultureInfo.CreateSpecificCulture("en-US")));
                         index += 4;
                         remain -= 4;
                         break;
@@ -209,7 +209,7 @@ namespace DataConvert
                             Array.Reverse(double_bytes);
                         }
                         // The en-US culture is used for the same reason as Float.
-                        WriteColumn("" + BitConverter.ToDouble(double_bytes, 0).ToString(CultureInfo.CreateSpecificCulture("en-US")));
+                        WriteColumn(BitConverter.ToDouble(double_bytes, 0).ToString(CultureInfo.CreateSpecificCulture("en-US")));
                         index += 8;
                         remain -= 8;
                         break;
@@ -348,13 +348,11 @@ namespace DataConvert
 
             // The caller has already moved m_frame_number on, so the layout is taken from f_n.
             LogConverterForModbus.ModbusFrameProperty.FRAME fp = m_param.Frame[f_n - 1];
-            bool view_n = fp.NodeView;
-            bool view_f = fp.FunctionView;
-            if (view_n)
+            if (fp.NodeView)
             {
                 WriteColumn(" ");
             }
-            if (view_f)
+            if (fp.FunctionView)
             {
                 WriteColumn(" ");
             }

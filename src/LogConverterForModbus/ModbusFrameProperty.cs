@@ -252,8 +252,7 @@ namespace LogConverterForModbus
                     // Summary reads the number with the unit name, e.g. "1S"; the same pieces are
                     // written to the #WAIT line of the script.
                     TIME Value = (TIME)_value;
-                    int t = Value.Value;  // ただし値はキャストできないみたいなので、一度ローカル変数に取る
-                    return t.ToString() + Value.Unit.ToString();
+                    return Value.Value.ToString() + Value.Unit.ToString();
                 }
 
 
