@@ -432,7 +432,7 @@ namespace DataConvert
                 m_frame_buffer.WriteByte((byte)c);
                 // The third byte of a frame (position 2) holds the data byte count. Before it
                 // arrives the counter is -1, so no decrement happens.
-                if (m_frame_counter++ == 2)
+                if (m_frame_counter++ == DATABYTE_INDEX)
                 {
                     // Two is added so the bytes after the data block are kept in the frame too.
                     m_remain_counter = c + 2;
