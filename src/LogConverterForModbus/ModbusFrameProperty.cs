@@ -216,10 +216,10 @@ namespace LogConverterForModbus
                 // collection editor can leave, are skipped.
                 if (destinationType == typeof(string) && _value is FRAME)
                 {
-                    FRAME Value = (FRAME)_value;
+                    FRAME frame = (FRAME)_value;
                     var sb = new StringBuilder();
-                    sb.Append(string.Format("{0} {1} {2}", Value.Node, Value.Function.ToString(), Value.Register));
-                    foreach (var value in Value.Value)
+                    sb.Append(string.Format("{0} {1} {2}", frame.Node, frame.Function, frame.Register));
+                    foreach (var value in frame.Value)
                     {
                         if (value != null)
                         {
@@ -237,22 +237,22 @@ namespace LogConverterForModbus
                 }
                 else if (destinationType == typeof(string) && _value is VALUE)
                 {
-                    VALUE Value = (VALUE)_value;
+                    VALUE value = (VALUE)_value;
                     var sb = new StringBuilder();
-                    if (!string.IsNullOrEmpty(Value.Title))
+                    if (!string.IsNullOrEmpty(value.Title))
                     {
-                        sb.Append(Value.Title + " ");
+                        sb.Append(value.Title + " ");
                     }
 
-                    sb.Append(Value.Type + " " + Value.Endian);
+                    sb.Append(value.Type + " " + value.Endian);
                     return sb.ToString();
                 }
                 else if (destinationType == typeof(string) && _value is TIME)
                 {
                     // Summary reads the number with the unit name, e.g. "1S"; the same pieces are
                     // written to the #WAIT line of the script.
-                    TIME Value = (TIME)_value;
-                    return Value.Value.ToString() + Value.Unit.ToString();
+                    TIME time = (TIME)_value;
+                    return time.Value.ToString() + time.Unit.ToString();
                 }
 
 
